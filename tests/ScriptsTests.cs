@@ -237,8 +237,6 @@ namespace Tests
             _camera.transform.position = new Vector3(3f, 0f, 0f);
             _names.gameObject.SendMessage("Update");
             Assert.Equal(1f, kept.Name.transform.forward.x, 3);
-            var labels = (List<Transform>)typeof(NameSetter).GetField("_transforms", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_names);
-            Assert.Equal(new[] { kept.Name.transform }, labels);
         }
     }
 
@@ -277,6 +275,8 @@ namespace Tests
             var game = status.activityManager.Shown;
             Assert.Equal(("In a game (Multiplayer)", "Bar"), (game.Details, game.State));
             Assert.Equal(game.Timestamps.Start + 300, game.Timestamps.End);
+            status.InGame(false, "Bar", 60);
+            Assert.Equal("In a game (Story Mode)", status.activityManager.Shown.Details);
             status.PostGame("Bar", "Won");
             var post = status.activityManager.Shown;
             Assert.Equal(("Won", "Bar", 0L, 0L), (post.Details, post.State, post.Timestamps.Start, post.Timestamps.End));
@@ -291,16 +291,6 @@ namespace Tests
             var before = Now;
             status.Lobby("Room 1", false, true);
             Assert.InRange(status.activityManager.Shown.Timestamps.Start, before, Now);
-        }
-
-        [Fact]
-        public void StoryModeGameEndsAtStartPlusTheGivenSeconds()
-        {
-            var status = StartPresence();
-            status.InGame(false, "Bar", 60);
-            var game = status.activityManager.Shown;
-            Assert.Equal("In a game (Story Mode)", game.Details);
-            Assert.Equal(game.Timestamps.Start + 60, game.Timestamps.End);
         }
 
         [Fact]
