@@ -14,7 +14,7 @@ namespace Discord
 
     public delegate void SetLogHookHandler(LogLevel level, string message);
 
-    public class Discord : IDisposable
+    public class Discord
     {
         private readonly Queue<Action> _callbacks = new Queue<Action>();
         private readonly ActivityManager _activityManager;
