@@ -90,6 +90,9 @@ namespace Tests
             Send(_ladder, "OnTriggerStay", _player);
             Assert.False(_ladder.climbing);
             Assert.True(_ladder.canClimb);
+            Hold(KeyCode.D);
+            _ladder.gameObject.SendMessage("Update");
+            Assert.Equal(0.5f, Height, 3);
         }
 
         [Fact]
@@ -301,6 +304,7 @@ namespace Tests
             Assert.False(second);
             Assert.False(second.gameObject);
             Assert.Null(second.discord);
+            second.PostGame("Bar", "Won");
             Assert.Equal(new[] { first }, Object.FindObjectsOfType<StatusManagement>());
         }
 

@@ -37,6 +37,7 @@ namespace PlayerManagement
             if (!climbing && other.gameObject.CompareTag("Player") && other.gameObject.GetComponent<PlayerController>().enabled)
             {
                 canClimb = true;
+                player = other.gameObject;
                 // Off the ground the walls hold the player on the ladder; on the ground they are
                 // dropped so the player can step away.
                 if (!onGround)
@@ -65,8 +66,6 @@ namespace PlayerManagement
             {
                 if (climbing) return;
                 canClimb = true;
-                // player is set only here, so Update depends on an enter happening before canClimb
-                // is set by OnTriggerStay.
                 player = other.gameObject;
                 foreach (var invisibleWall in invisibleWall)
                 {

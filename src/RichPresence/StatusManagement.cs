@@ -264,11 +264,11 @@ namespace RichPresence
         }
 
         /// <summary>
-        /// Unlike the other methods there is no discord null check, so calling this after a failed
-        /// init throws on activityManager; it also sets no timestamps, which clears the timer.
+        /// Sets no timestamps, which clears the timer.
         /// </summary>
         public void PostGame(string levelname, string details)
         {
+            if (discord == null) return;
             var activity = new Activity()
             {
                 State = levelname,
