@@ -53,12 +53,10 @@ namespace PlayerManagement
 			}
 		}
 
-		/// <summary>
-		/// Fires for any collider leaving, not only the player, so onGround is cleared by unrelated
-		/// objects too.
-		/// </summary>
 		private void OnTriggerExit(Collider other)
 		{
+			if (!other) return;
+			if (!other.gameObject.CompareTag("Player") || !other.gameObject.GetComponent<PlayerController>().enabled) return;
 			ladderScript.onGround = false;
 			if (ladderScript.FromTop && ladderScript.player)
 			{

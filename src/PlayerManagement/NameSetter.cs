@@ -59,6 +59,7 @@ namespace PlayerManagement
             if (!_cam)
             {
                 Start();
+                if (!_cam) return;
             }
             for (var i = 0; i < _transforms.Count; i++)
             {
