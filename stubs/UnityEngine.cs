@@ -187,5 +187,3 @@ namespace UnityEngine
         public static void Log(object message) => Console.WriteLine(message);
     }
 }
-
-namespace UnityEngine.UI { }

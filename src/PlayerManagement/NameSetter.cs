@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Photon.Pun;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace PlayerManagement
 {
@@ -39,7 +36,7 @@ namespace PlayerManagement
                 playerController.Name.text = player.CustomProperties["Name"] as string;
                 var skins = GameManagement.GameManager.Instance.skins;
                 // The "is int" pattern also rejects a missing key, because it yields null.
-                if (player.CustomProperties["SkinIndex"] is int skinIndex && skinIndex >= 0 && skinIndex < Enumerable.Count(skins))
+                if (player.CustomProperties["SkinIndex"] is int skinIndex && skinIndex >= 0 && skinIndex < skins.Length)
                 {
                     playerController.skin = skins[skinIndex];
                 }
