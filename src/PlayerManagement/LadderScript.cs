@@ -42,16 +42,16 @@ namespace PlayerManagement
                 // dropped so the player can step away.
                 if (!onGround)
                 {
-                    foreach (var invisibleWall in invisibleWall)
+                    foreach (var wall in invisibleWall)
                     {
-                        invisibleWall.enabled = true;
+                        wall.enabled = true;
                     }
                 }
                 else
                 {
-                    foreach (var invisibleWall in invisibleWall)
+                    foreach (var wall in invisibleWall)
                     {
-                        invisibleWall.enabled = false;
+                        wall.enabled = false;
                     }
                 }
             }
@@ -67,9 +67,9 @@ namespace PlayerManagement
                 if (climbing) return;
                 canClimb = true;
                 player = other.gameObject;
-                foreach (var invisibleWall in invisibleWall)
+                foreach (var wall in invisibleWall)
                 {
-                    invisibleWall.enabled = true;
+                    wall.enabled = true;
                 }
                 return;
             }
@@ -89,9 +89,9 @@ namespace PlayerManagement
             // from the top.
             if (onGround && !FromTop)
             {
-                foreach (var invisibleWall in invisibleWall)
+                foreach (var wall in invisibleWall)
                 {
-                    invisibleWall.enabled = false;
+                    wall.enabled = false;
                 }
             }
             player.transform.Translate(new Vector3(0f, -1f, 0f) * (Time.deltaTime * speed));
