@@ -30,7 +30,7 @@ namespace PlayerManagement
 				{
 					// Nudges the player down one frame's worth at 5 units per second to settle
 					// them on the ground.
-					ladderScript.player.transform.Translate(new Vector3(0f, -1f, 0f) * (Time.deltaTime * 5f));
+					ladderScript.player.transform.Translate(Vector3.down * (Time.deltaTime * 5f));
 				}
 
 			}
@@ -60,7 +60,7 @@ namespace PlayerManagement
 			ladderScript.onGround = false;
 			if (ladderScript.FromTop && ladderScript.player)
 			{
-				ladderScript.player.transform.Translate(new Vector3(0f, -1f, 0f) * (Time.deltaTime * 5f));
+				ladderScript.player.transform.Translate(Vector3.down * (Time.deltaTime * 5f));
 			}
 		}
 	}

@@ -81,7 +81,7 @@ namespace PlayerManagement
             if (!canClimb || climbing) return;
             if (Input.GetKey(KeyCode.D))
             {
-                player.transform.Translate(new Vector3(0f, 1f, 0f) * (Time.deltaTime * speed));
+                player.transform.Translate(Vector3.up * (Time.deltaTime * speed));
             }
 
             if (!Input.GetKey(KeyCode.Q)) return;
@@ -94,7 +94,7 @@ namespace PlayerManagement
                     wall.enabled = false;
                 }
             }
-            player.transform.Translate(new Vector3(0f, -1f, 0f) * (Time.deltaTime * speed));
+            player.transform.Translate(Vector3.down * (Time.deltaTime * speed));
         }
     }
 }
