@@ -71,7 +71,8 @@ namespace RichPresence
                 // NoRequireDiscord lets the game start without the app running; if the app is
                 // absent the constructor throws and the catch below tears this object down.
                 discord = new Discord.Discord(0L, (ulong)CreateFlags.NoRequireDiscord);
-                discord.SetLogHook(LogLevel.Debug, LogProblemsFunction); activityManager = discord.GetActivityManager();
+                discord.SetLogHook(LogLevel.Debug, LogProblemsFunction);
+                activityManager = discord.GetActivityManager();
                 // Passing the component still marks its GameObject as persistent, keeping the
                 // presence client alive across scenes.
                 DontDestroyOnLoad(this);
@@ -94,17 +95,15 @@ namespace RichPresence
         {
             if (discord == null) return;
             var epochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            long endTime;
-            Activity activity;
             var cur_time = DateTime.UtcNow - epochStart;
-            endTime = (long)cur_time.TotalSeconds;
-            activity = new Activity()
+            var startTime = (long)cur_time.TotalSeconds;
+            var activity = new Activity()
             {
                 State = "In the Main Menu",
                 Details = "",
                 Timestamps =
                 {
-                    Start = endTime,
+                    Start = startTime,
                 },
                 Assets =
                 {
@@ -136,8 +135,7 @@ namespace RichPresence
             {
                 var epochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 var cur_time = DateTime.UtcNow - epochStart;
-                var endTime = (long)cur_time.TotalSeconds;
-                timestamp = endTime;
+                timestamp = (long)cur_time.TotalSeconds;
             }
             Activity activity;
             // The two branches differ only in Details: waiting for players versus still creating
@@ -193,7 +191,6 @@ namespace RichPresence
                }
                Debug.Log("Lobby update presence: there was an error!");
            });
-            return;
         }
 
         /// <summary>
@@ -204,10 +201,9 @@ namespace RichPresence
         {
             if (discord == null) return;
             var epochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            long startTime, endTime;
             var cur_time = DateTime.UtcNow - epochStart;
-            startTime = (long)cur_time.TotalSeconds;
-            endTime = startTime + end;
+            var startTime = (long)cur_time.TotalSeconds;
+            var endTime = startTime + end;
             Activity activity;
             if (multi)
             {
